@@ -1,21 +1,57 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Daldevel.FreeRDP.Wrapper;
 using Daldevel.RemoteConnections;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Business.Synchronizers;
 using Foundation;
 using ObjCRuntime;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 switch (args.Length > 0 ? args[0] : null)
 {
     case "rdp":
         Rdp();
         break;
+    case "sync" when args.Length == 4:
+        return Sync(args[1], args[2], args[3]);
     default:
-        Console.Error.WriteLine("usage: rdp");
+        Console.Error.WriteLine("usage: rdp | sync keepass <entry.json> <vault.json>");
         return 2;
 }
 return 0;
+
+// Runs the sync entry against the vault, prints what was added or updated and writes the vault back.
+static int Sync(string kind, string entryFile, string vaultFile)
+{
+    var options = new JsonSerializerOptions { WriteIndented = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, Converters = { new JsonStringEnumConverter() } };
+    var entry = JsonSerializer.Deserialize<Connection>(File.ReadAllText(entryFile), options);
+    var vault = File.Exists(vaultFile) ? JsonSerializer.Deserialize<List<Connection>>(File.ReadAllText(vaultFile), options) : new List<Connection>();
+    var context = new ConsoleContext(Console.Out);
+    SynchronizerBase synchronizer = kind switch
+    {
+        "keepass" => new KeePassXmlSynchronizer(context),
+        _ => throw new ArgumentException("unknown synchronizer " + kind)
+    };
+
+    var existing = vault.Select(c => c.ID).ToHashSet();
+    var changed = synchronizer.Synchronize(entry, vault);
+    if (changed == null)
+    {
+        Console.Error.WriteLine("the sync entry was refused");
+        return 1;
+    }
+    foreach (var c in changed)
+    {
+        Console.WriteLine($"{(existing.Contains(c.ID) ? "updated" : "added")}: {c.ConnectionType} {c.Group}\\{c.Name} host={c.Host} user={c.HostUserName} url={c.Url} id={c.SyncID}");
+    }
+    File.WriteAllText(vaultFile, JsonSerializer.Serialize(vault, options));
+    return 0;
+}
 
 // Plays the native engine's part: sends RDMProxy the selectors that the engine sends.
 static void Rdp()
