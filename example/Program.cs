@@ -20,7 +20,7 @@ switch (args.Length > 0 ? args[0] : null)
     case "sync" when args.Length == 4:
         return Sync(args[1], args[2], args[3]);
     default:
-        Console.Error.WriteLine("usage: rdp | sync keepass <entry.json> <vault.json>");
+        Console.Error.WriteLine("usage: rdp | sync keepass|ec2 <entry.json> <vault.json>");
         return 2;
 }
 return 0;
@@ -35,6 +35,7 @@ static int Sync(string kind, string entryFile, string vaultFile)
     SynchronizerBase synchronizer = kind switch
     {
         "keepass" => new KeePassXmlSynchronizer(context),
+        "ec2" => new EC2Synchronizer(context),
         _ => throw new ArgumentException("unknown synchronizer " + kind)
     };
 
@@ -47,7 +48,7 @@ static int Sync(string kind, string entryFile, string vaultFile)
     }
     foreach (var c in changed)
     {
-        Console.WriteLine($"{(existing.Contains(c.ID) ? "updated" : "added")}: {c.ConnectionType} {c.Group}\\{c.Name} host={c.Host} user={c.HostUserName} url={c.Url} id={c.SyncID}");
+        Console.WriteLine($"{(existing.Contains(c.ID) ? "updated" : "added")}: {c.ConnectionType} {c.Group}\\{c.Name} host={c.Host} user={c.HostUserName} url={c.Url} id={c.SyncID} tags={c.MetaInformation.Keywords}");
     }
     File.WriteAllText(vaultFile, JsonSerializer.Serialize(vault, options));
     return 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Daldevel.RemoteDesktopManager.Business.Aws;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
@@ -8,12 +9,15 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         RemoteDesktop,
         Group,
-        Host
+        Host,
+        SSHShell,
+        PuTTY
     }
 
     public enum SyncConnectionType
     {
-        KeePassXml
+        KeePassXml,
+        EC2
     }
 
     public enum SyncFieldName
@@ -23,7 +27,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         Username,
         Password,
         Url,
-        Description
+        Description,
+        Tags
     }
 
     public enum SyncMatchingField
@@ -54,6 +59,30 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string TemplateID { get; set; }
         public string FileName { get; set; }
         public ConnectionType KeePassEntryType { get; set; }
+
+        /// <summary>
+        /// The AWS region's display name; the access key pair is kept in UserName and Password.
+        /// </summary>
+        public string Region { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public bool CreateVirtualGroups { get; set; }
+        public AwsFieldImportSettings ImportName { get; set; }
+        public string CustomImportName { get; set; }
+        public AwsFieldImportSettings ImportHost { get; set; }
+        public string CustomImportHost { get; set; }
+        public AwsFieldImportSettings ImportUsername { get; set; }
+        public string CustomImportUsername { get; set; }
+        public AwsFieldImportSettings ImportTags { get; set; }
+        public string CustomImportTags { get; set; }
+    }
+
+    public class ConnectionMetaInformation
+    {
+        /// <summary>
+        /// Space separated, each keyword in quotes.
+        /// </summary>
+        public string Keywords { get; set; }
     }
 
     public class Connection
@@ -71,6 +100,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string HostPassword { get; set; }
         public string Url { get; set; }
         public string Description { get; set; }
+        public int HostPort { get; set; }
+        public string PuttyLoginName { get; set; }
+        public bool OpenEmbedded { get; set; }
 
         /// <summary>
         /// The ID of the sync entry that created this one.
@@ -83,6 +115,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         /// </summary>
         public string SyncID { get; set; }
         public SyncSettings Sync { get; set; }
+        public ConnectionMetaInformation MetaInformation { get; set; } = new();
 
         /// <summary>
         /// A deep copy; it keeps this entry's ID only when linked with the vault, and the password

@@ -28,6 +28,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         void Refresh();
     }
 
+    public interface IEC2SynchronizerExecutionContext : ISynchronizerExecutionContext
+    {
+    }
+
     public interface IKeePassXmlSynchronizerExecutionContext : ISynchronizerExecutionContext
     {
     }

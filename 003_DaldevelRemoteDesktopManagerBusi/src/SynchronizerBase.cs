@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
 {
@@ -108,6 +109,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
             SyncFieldName.Password => connection.HostPassword,
             SyncFieldName.Url => connection.Url,
             SyncFieldName.Description => connection.Description,
+            SyncFieldName.Tags => connection.MetaInformation.Keywords,
             _ => throw new ArgumentOutOfRangeException(nameof(fieldName))
         };
 
@@ -132,6 +134,13 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         public void SetDescription(Connection connection, SyncField[] fieldsToSynchronize, string description) => Set(fieldsToSynchronize, SyncFieldName.Description, () => connection.Description = description);
 
         /// <summary>
+        /// The keywords are kept in quotes.
+        /// </summary>
+        public void SetTags(Connection connection, SyncField[] fieldsToSynchronize, string tags) => Set(fieldsToSynchronize, SyncFieldName.Tags, () => connection.MetaInformation.Keywords = StringUtils.EnsureQuote(tags));
+
+        public void SetPuttyLoginName(Connection connection, SyncField[] fieldsToSynchronize, string loginName) => Set(fieldsToSynchronize, SyncFieldName.Username, () => connection.PuttyLoginName = loginName);
+
+        /// <summary>
         /// An empty host replaces the entry's host only with overrideHostIfEmty.
         /// </summary>
         public void SetHost(Connection syncConnection, Connection connection, SyncField[] fieldsToSynchronize, string host, bool overrideHostIfEmty)
@@ -153,6 +162,31 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
             connection.SyncedDestination = destinationGroup;
             connection.CreationSource = syncConnection.IDString;
             connection.SyncID = id;
+        }
+
+        /// <summary>
+        /// A Group entry for each level of the entries' group paths; a group's own path is its Group.
+        /// </summary>
+        public Connection[] CreatePhysicalGroupConnections(Connection syncConnection, IEnumerable<Connection> connections)
+        {
+            var paths = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var levels in connections.Where(c => !string.IsNullOrEmpty(c.Group)).Select(c => c.Group.Split('\\')))
+            {
+                for (var i = 1; i <= levels.Length; i++)
+                {
+                    paths.Add(string.Join("\\", levels.Take(i)));
+                }
+            }
+
+            return paths.Select(path =>
+            {
+                var group = Context.CreateConnectionInstance(ConnectionType.Group);
+                group.Name = path.Split('\\').Last();
+                group.Group = path;
+                group.SyncedDestination = path;
+                group.CreationSource = syncConnection.IDString;
+                return group;
+            }).ToArray();
         }
 
         /// <summary>

@@ -1,5 +1,21 @@
 namespace Daldevel.Utils
 {
+    public static class StringUtils
+    {
+        /// <summary>
+        /// Puts the text in quotes unless it is empty or already quoted; without enforceQuote only a
+        /// text with a space is quoted.
+        /// </summary>
+        public static string EnsureQuote(string text, bool enforceQuote = true)
+        {
+            if (string.IsNullOrEmpty(text) || (text.Length > 1 && text.StartsWith('"') && text.EndsWith('"')))
+            {
+                return text;
+            }
+            return enforceQuote || text.Contains(' ') ? "\"" + text + "\"" : text;
+        }
+    }
+
     public static class FileUtils
     {
         /// <summary>

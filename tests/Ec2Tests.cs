@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Amazon.EC2;
+using Amazon.EC2.Model;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Business.Synchronizers;
+using Xunit;
+
+public class Ec2StandIn : StandIn
+{
+    public Ec2StandIn() : base("ec2_server.py", """
+        [{"name": "web", "windows": true, "key": "ops", "tags": {"env": "prod"}},
+         {"name": "db", "windows": false, "tags": {"env": "test"}}]
+        """)
+    {
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_EC2", Url);
+    }
+}
+
+public class Ec2Tests : IClassFixture<Ec2StandIn>
+{
+    readonly StringWriter output = new();
+
+    static Connection Entry(string region, bool isSilent = false) => new()
+    {
+        Sync = new SyncSettings { Region = region, UserName = "key", Password = "secret", DestinationGroup = "AWS", IsSilent = isSilent }
+    };
+
+    [Fact]
+    public void SyncMakesRdpAndPuttyEntriesThenUpdatesTheTagsOfTheOneMatchedByInstanceId()
+    {
+        using var ec2 = new AmazonEC2Client("key", "secret", Amazon.RegionEndpoint.USEast1);
+        var instances = ec2.DescribeInstancesAsync(new DescribeInstancesRequest()).Result.Reservations.SelectMany(r => r.Instances)
+            .ToDictionary(i => i.Tags.First(t => t.Key == "Name").Value);
+        var entry = Entry("US East (N. Virginia)");
+        var vault = new List<Connection>();
+        var synchronizer = new EC2Synchronizer(new ConsoleContext(output));
+
+        synchronizer.Synchronize(entry, vault);
+
+        var web = vault.Single(c => c.Name == "web");
+        var db = vault.Single(c => c.Name == "db");
+        Assert.Equal((ConnectionType.RemoteDesktop, instances["web"].InstanceId, instances["web"].PublicDnsName, "\"web\" \"prod\"", "AWS"), (web.ConnectionType, web.SyncID, web.Host, web.MetaInformation.Keywords, web.Group));
+        Assert.Equal((ConnectionType.PuTTY, 22, "ec2-user", instances["db"].InstanceId, "\"db\" \"test\""), (db.ConnectionType, db.HostPort, db.PuttyLoginName, db.SyncID, db.MetaInformation.Keywords));
+        Assert.Equal(ConnectionType.Group, vault.Single(c => c.Name == "AWS").ConnectionType);
+
+        ec2.CreateTagsAsync(new CreateTagsRequest { Resources = new List<string> { instances["db"].InstanceId }, Tags = new List<Tag> { new("env", "staging") } }).Wait();
+        var changed = synchronizer.Synchronize(entry, vault);
+
+        Assert.Equal(3, vault.Count);
+        Assert.Same(db, Assert.Single(changed));
+        Assert.Equal("\"db\" \"staging\"", db.MetaInformation.Keywords);
+    }
+
+    [Theory]
+    [InlineData(false, true)]
+    [InlineData(true, false)]
+    public void AnUnknownRegionIsLoggedAndReportedUnlessSilent(bool isSilent, bool reported)
+    {
+        var created = new EC2Synchronizer(new ConsoleContext(output)).CreateConnections(Entry("Atlantis", isSilent)).Connections;
+
+        Assert.Empty(created);
+        Assert.Contains("log: ", output.ToString());
+        Assert.Equal(reported, output.ToString().Contains("error: "));
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+/// <summary>
+/// Runs one of the Python stand-ins in stubs/ on a free loopback port until disposed.
+/// </summary>
+public class StandIn : IDisposable
+{
+    readonly Process process;
+
+    public StandIn(string script, string data)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+
+        var dataFile = Path.GetTempFileName();
+        File.WriteAllText(dataFile, data);
+        var stubs = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(stubs, "stubs")))
+        {
+            stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+        }
+        process = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(stubs, "stubs", script)} {Port} {dataFile}") { RedirectStandardOutput = true });
+        if (process.StandardOutput.ReadLine() != "ready")
+        {
+            throw new InvalidOperationException(script + " did not start");
+        }
+    }
+
+    public int Port { get; }
+
+    public string Url => $"http://127.0.0.1:{Port}";
+
+    public void Dispose() => process.Kill(true);
+}
