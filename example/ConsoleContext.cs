@@ -7,7 +7,7 @@ using Daldevel.RemoteDesktopManager.Business.Synchronizers;
 /// The application's part in a sync, on the console: progress, errors and logs are written to the
 /// output, and there are no templates.
 /// </summary>
-public class ConsoleContext : IKeePassXmlSynchronizerExecutionContext, IEC2SynchronizerExecutionContext
+public class ConsoleContext : IKeePassXmlSynchronizerExecutionContext, IEC2SynchronizerExecutionContext, IJamfSynchronizerExecutionContext
 {
     readonly TextWriter output;
 

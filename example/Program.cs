@@ -20,7 +20,7 @@ switch (args.Length > 0 ? args[0] : null)
     case "sync" when args.Length == 4:
         return Sync(args[1], args[2], args[3]);
     default:
-        Console.Error.WriteLine("usage: rdp | sync keepass|ec2 <entry.json> <vault.json>");
+        Console.Error.WriteLine("usage: rdp | sync keepass|ec2|jamf <entry.json> <vault.json>");
         return 2;
 }
 return 0;
@@ -36,6 +36,7 @@ static int Sync(string kind, string entryFile, string vaultFile)
     {
         "keepass" => new KeePassXmlSynchronizer(context),
         "ec2" => new EC2Synchronizer(context),
+        "jamf" => new JamfSynchronizer(context),
         _ => throw new ArgumentException("unknown synchronizer " + kind)
     };
 

@@ -10,10 +10,7 @@ using Xunit;
 
 public class Ec2StandIn : StandIn
 {
-    public Ec2StandIn() : base("ec2_server.py", """
-        [{"name": "web", "windows": true, "key": "ops", "tags": {"env": "prod"}},
-         {"name": "db", "windows": false, "tags": {"env": "test"}}]
-        """)
+    public Ec2StandIn() : base("ec2_server.py", "ec2-seed.json")
     {
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_EC2", Url);
     }
@@ -40,18 +37,18 @@ public class Ec2Tests : IClassFixture<Ec2StandIn>
 
         synchronizer.Synchronize(entry, vault);
 
-        var web = vault.Single(c => c.Name == "web");
-        var db = vault.Single(c => c.Name == "db");
-        Assert.Equal((ConnectionType.RemoteDesktop, instances["web"].InstanceId, instances["web"].PublicDnsName, "\"web\" \"prod\"", "AWS"), (web.ConnectionType, web.SyncID, web.Host, web.MetaInformation.Keywords, web.Group));
-        Assert.Equal((ConnectionType.PuTTY, 22, "ec2-user", instances["db"].InstanceId, "\"db\" \"test\""), (db.ConnectionType, db.HostPort, db.PuttyLoginName, db.SyncID, db.MetaInformation.Keywords));
+        var web = vault.Single(c => c.Name == "web-01");
+        var build = vault.Single(c => c.Name == "build-01");
+        Assert.Equal((ConnectionType.RemoteDesktop, instances["web-01"].InstanceId, instances["web-01"].PublicDnsName, "\"web-01\" \"prod\"", "AWS"), (web.ConnectionType, web.SyncID, web.Host, web.MetaInformation.Keywords, web.Group));
+        Assert.Equal((ConnectionType.PuTTY, 22, "ec2-user", instances["build-01"].InstanceId, "\"build-01\" \"ci\" \"dev\""), (build.ConnectionType, build.HostPort, build.PuttyLoginName, build.SyncID, build.MetaInformation.Keywords));
         Assert.Equal(ConnectionType.Group, vault.Single(c => c.Name == "AWS").ConnectionType);
 
-        ec2.CreateTagsAsync(new CreateTagsRequest { Resources = new List<string> { instances["db"].InstanceId }, Tags = new List<Tag> { new("env", "staging") } }).Wait();
+        ec2.CreateTagsAsync(new CreateTagsRequest { Resources = new List<string> { instances["build-01"].InstanceId }, Tags = new List<Tag> { new("env", "staging") } }).Wait();
         var changed = synchronizer.Synchronize(entry, vault);
 
         Assert.Equal(3, vault.Count);
-        Assert.Same(db, Assert.Single(changed));
-        Assert.Equal("\"db\" \"staging\"", db.MetaInformation.Keywords);
+        Assert.Same(build, Assert.Single(changed));
+        Assert.Equal("\"build-01\" \"staging\" \"dev\"", build.MetaInformation.Keywords);
     }
 
     [Theory]

@@ -5,27 +5,26 @@ using System.Net;
 using System.Net.Sockets;
 
 /// <summary>
-/// Runs one of the Python stand-ins in stubs/ on a free loopback port until disposed.
+/// Runs one of the Python stand-ins in stubs/ on a free loopback port, with a data file of example/,
+/// until disposed.
 /// </summary>
 public class StandIn : IDisposable
 {
     readonly Process process;
 
-    public StandIn(string script, string data)
+    public StandIn(string script, string exampleData)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
 
-        var dataFile = Path.GetTempFileName();
-        File.WriteAllText(dataFile, data);
-        var stubs = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(stubs, "stubs")))
+        var root = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(root, "stubs")))
         {
-            stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            root = Path.GetDirectoryName(root.TrimEnd('/'));
         }
-        process = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(stubs, "stubs", script)} {Port} {dataFile}") { RedirectStandardOutput = true });
+        process = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(root, "stubs", script)} {Port} {Path.Combine(root, "example", exampleData)}") { RedirectStandardOutput = true });
         if (process.StandardOutput.ReadLine() != "ready")
         {
             throw new InvalidOperationException(script + " did not start");

@@ -2,6 +2,7 @@ using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Daldevel.RemoteDesktopManager.Business.Aws;
+using Daldevel.RemoteDesktopManager.Business.Jamf;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
@@ -11,13 +12,15 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         Group,
         Host,
         SSHShell,
-        PuTTY
+        PuTTY,
+        LiteManagement
     }
 
     public enum SyncConnectionType
     {
         KeePassXml,
-        EC2
+        EC2,
+        JAMF
     }
 
     public enum SyncFieldName
@@ -75,6 +78,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string CustomImportUsername { get; set; }
         public AwsFieldImportSettings ImportTags { get; set; }
         public string CustomImportTags { get; set; }
+        public string JamfUrl { get; set; }
+        public JamfFilteringTypes JamfSelectedFilteringOption { get; set; }
+        public string[] JamfComputerGroups { get; set; }
+        public string[] JamfAdvancedComputerSearchIds { get; set; }
+        public JamfGroupMatchOption JamfSelectedGroupMatchOption { get; set; }
+        public string JamfRsqlFilter { get; set; }
     }
 
     public class ConnectionMetaInformation

@@ -32,6 +32,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
     {
     }
 
+    public interface IJamfSynchronizerExecutionContext : ISynchronizerExecutionContext
+    {
+    }
+
     public interface IKeePassXmlSynchronizerExecutionContext : ISynchronizerExecutionContext
     {
     }

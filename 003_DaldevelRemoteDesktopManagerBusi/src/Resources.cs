@@ -4,6 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
     {
         public static string FetchingX = "Fetching {0}...";
         public static string TheServerReturnedAnError = "The server returned an error.";
+        public static string AnErrorOccuredPleaseVerifyYourRsqlFilter = "An error occurred, please verify your RSQL filter.";
         public static string AnUnexpectedErrorHasOccuredPleaseCheckTheExecutionLog = "An unexpected error has occurred, please check the execution log.";
     }
 
@@ -11,5 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Properties
     {
         public static string lblFields = "Fields";
         public static string lblInstances = "Instances";
+        public static string lblData = "Data";
     }
 }
