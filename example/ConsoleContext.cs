@@ -7,7 +7,7 @@ using Daldevel.RemoteDesktopManager.Business.Synchronizers;
 /// The application's part in a sync, on the console: progress, errors and logs are written to the
 /// output, and there are no templates.
 /// </summary>
-public class ConsoleContext : IKeePassXmlSynchronizerExecutionContext, IEC2SynchronizerExecutionContext, IJamfSynchronizerExecutionContext
+public class ConsoleContext : IKeePassXmlSynchronizerExecutionContext, IEC2SynchronizerExecutionContext, IJamfSynchronizerExecutionContext, ILansweeperSynchronizerExecutionContext
 {
     readonly TextWriter output;
 
@@ -37,6 +37,8 @@ public class ConsoleContext : IKeePassXmlSynchronizerExecutionContext, IEC2Synch
     public Connection CreateFromTemplate(string templateID, bool checkForPermissions, ConnectionType defaultConnectionType) => null;
 
     public Connection CreateConnectionInstance(ConnectionType connectionType) => new Connection { ConnectionType = connectionType };
+
+    public string GetUserIdentityCode() => Environment.GetEnvironmentVariable("LANSWEEPER_IDENTITY_CODE");
 
     public string ExpandEnvironmentVariables(string text) => Environment.ExpandEnvironmentVariables(text);
 

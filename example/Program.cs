@@ -20,7 +20,7 @@ switch (args.Length > 0 ? args[0] : null)
     case "sync" when args.Length == 4:
         return Sync(args[1], args[2], args[3]);
     default:
-        Console.Error.WriteLine("usage: rdp | sync keepass|ec2|jamf <entry.json> <vault.json>");
+        Console.Error.WriteLine("usage: rdp | sync keepass|ec2|jamf|lansweeper <entry.json> <vault.json>");
         return 2;
 }
 return 0;
@@ -37,6 +37,7 @@ static int Sync(string kind, string entryFile, string vaultFile)
         "keepass" => new KeePassXmlSynchronizer(context),
         "ec2" => new EC2Synchronizer(context),
         "jamf" => new JamfSynchronizer(context),
+        "lansweeper" => new LansweeperSynchronizer(context),
         _ => throw new ArgumentException("unknown synchronizer " + kind)
     };
 
@@ -49,7 +50,7 @@ static int Sync(string kind, string entryFile, string vaultFile)
     }
     foreach (var c in changed)
     {
-        Console.WriteLine($"{(existing.Contains(c.ID) ? "updated" : "added")}: {c.ConnectionType} {c.Group}\\{c.Name} host={c.Host} user={c.HostUserName} url={c.Url} id={c.SyncID} tags={c.MetaInformation.Keywords}");
+        Console.WriteLine($"{(existing.Contains(c.ID) ? "updated" : "added")}: {c.ConnectionType} {c.Group}\\{c.Name} host={c.Host} user={c.HostUserName} url={c.Url} id={c.SyncID} tags={c.MetaInformation.Keywords} inventory={c.MetaInformation.InventoryManagementUrl}");
     }
     File.WriteAllText(vaultFile, JsonSerializer.Serialize(vault, options));
     return 0;

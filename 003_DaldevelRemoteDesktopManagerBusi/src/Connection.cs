@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Daldevel.RemoteDesktopManager.Business.Aws;
 using Daldevel.RemoteDesktopManager.Business.Jamf;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
@@ -20,7 +21,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         KeePassXml,
         EC2,
-        JAMF
+        JAMF,
+        Lansweeper
     }
 
     public enum SyncFieldName
@@ -31,7 +33,17 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         Password,
         Url,
         Description,
-        Tags
+        Tags,
+        Inventory_URL,
+        AssetIp,
+        AssetDomain,
+        AssetMac,
+        AssetManufacturer,
+        AssetModelInformation,
+        AssetSerialNumber,
+        AssetPONumber,
+        AssetPurchaseDate,
+        AssetWarrantyEndExpiration
     }
 
     public enum SyncMatchingField
@@ -41,7 +53,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
     public enum WaitProgressMode
     {
-        Percentage
+        Percentage,
+        Marquee
     }
 
     public record SyncField(SyncConnectionType ConnectionType, SyncFieldName Name, SyncMatchingField MatchingField, bool IsDefault, bool IsReadOnly, bool IsHidden);
@@ -84,6 +97,18 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string[] JamfAdvancedComputerSearchIds { get; set; }
         public JamfGroupMatchOption JamfSelectedGroupMatchOption { get; set; }
         public string JamfRsqlFilter { get; set; }
+        public string LansweeperSiteID { get; set; }
+        public string LansweeperIdentityCode { get; set; }
+
+        /// <summary>
+        /// The identity code is the current user's, from the application, instead of LansweeperIdentityCode.
+        /// </summary>
+        public bool LansweeperUseMyAcountSettings { get; set; }
+
+        /// <summary>
+        /// The asset query's path=value pairs.
+        /// </summary>
+        public string LansweeperAssetQueryParameters { get; set; }
     }
 
     public class ConnectionMetaInformation
@@ -92,6 +117,17 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         /// Space separated, each keyword in quotes.
         /// </summary>
         public string Keywords { get; set; }
+        public InventoryManagementType InventoryManagementType { get; set; }
+        public string InventoryManagementUrl { get; set; }
+        public string IP { get; set; }
+        public string Domain { get; set; }
+        public string MAC { get; set; }
+        public string Manufacturer { get; set; }
+        public string ModelInformation { get; set; }
+        public string SerialNumber { get; set; }
+        public string PONumber { get; set; }
+        public DateTime? PurchaseDate { get; set; }
+        public DateTime? Warranty { get; set; }
     }
 
     public class Connection

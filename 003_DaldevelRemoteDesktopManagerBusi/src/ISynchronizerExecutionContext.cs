@@ -36,6 +36,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
     {
     }
 
+    public interface ILansweeperSynchronizerExecutionContext : ISynchronizerExecutionContext
+    {
+        /// <summary>
+        /// The current user's Lansweeper identity code.
+        /// </summary>
+        string GetUserIdentityCode();
+    }
+
     public interface IKeePassXmlSynchronizerExecutionContext : ISynchronizerExecutionContext
     {
     }

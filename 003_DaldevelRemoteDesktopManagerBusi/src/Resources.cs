@@ -13,5 +13,6 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblFields = "Fields";
         public static string lblInstances = "Instances";
         public static string lblData = "Data";
+        public static string lblAsset = "Asset";
     }
 }

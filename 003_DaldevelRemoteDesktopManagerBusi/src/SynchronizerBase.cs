@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
@@ -110,6 +111,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
             SyncFieldName.Url => connection.Url,
             SyncFieldName.Description => connection.Description,
             SyncFieldName.Tags => connection.MetaInformation.Keywords,
+            SyncFieldName.Inventory_URL => connection.MetaInformation.InventoryManagementUrl,
+            SyncFieldName.AssetIp => connection.MetaInformation.IP,
+            SyncFieldName.AssetDomain => connection.MetaInformation.Domain,
+            SyncFieldName.AssetMac => connection.MetaInformation.MAC,
+            SyncFieldName.AssetManufacturer => connection.MetaInformation.Manufacturer,
+            SyncFieldName.AssetModelInformation => connection.MetaInformation.ModelInformation,
+            SyncFieldName.AssetSerialNumber => connection.MetaInformation.SerialNumber,
+            SyncFieldName.AssetPONumber => connection.MetaInformation.PONumber,
+            SyncFieldName.AssetPurchaseDate => connection.MetaInformation.PurchaseDate,
+            SyncFieldName.AssetWarrantyEndExpiration => connection.MetaInformation.Warranty,
             _ => throw new ArgumentOutOfRangeException(nameof(fieldName))
         };
 
@@ -139,6 +150,30 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         public void SetTags(Connection connection, SyncField[] fieldsToSynchronize, string tags) => Set(fieldsToSynchronize, SyncFieldName.Tags, () => connection.MetaInformation.Keywords = StringUtils.EnsureQuote(tags));
 
         public void SetPuttyLoginName(Connection connection, SyncField[] fieldsToSynchronize, string loginName) => Set(fieldsToSynchronize, SyncFieldName.Username, () => connection.PuttyLoginName = loginName);
+
+        public void SetInventoryManagement(Connection connection, SyncField[] fieldsToSynchronize, InventoryManagementType type, string url) => Set(fieldsToSynchronize, SyncFieldName.Inventory_URL, () =>
+        {
+            connection.MetaInformation.InventoryManagementType = type;
+            connection.MetaInformation.InventoryManagementUrl = url;
+        });
+
+        public void SetIP(Connection connection, SyncField[] fieldsToSynchronize, string ip) => Set(fieldsToSynchronize, SyncFieldName.AssetIp, () => connection.MetaInformation.IP = ip);
+
+        public void SetAssetDomain(Connection connection, SyncField[] fieldsToSynchronize, string domain) => Set(fieldsToSynchronize, SyncFieldName.AssetDomain, () => connection.MetaInformation.Domain = domain);
+
+        public void SetMAC(Connection connection, SyncField[] fieldsToSynchronize, string mac) => Set(fieldsToSynchronize, SyncFieldName.AssetMac, () => connection.MetaInformation.MAC = mac);
+
+        public void SetManufacturer(Connection connection, SyncField[] fieldsToSynchronize, string manufacturer) => Set(fieldsToSynchronize, SyncFieldName.AssetManufacturer, () => connection.MetaInformation.Manufacturer = manufacturer);
+
+        public void SetModelInformation(Connection connection, SyncField[] fieldsToSynchronize, string model) => Set(fieldsToSynchronize, SyncFieldName.AssetModelInformation, () => connection.MetaInformation.ModelInformation = model);
+
+        public void SetSerialNumber(Connection connection, SyncField[] fieldsToSynchronize, string serialNumber) => Set(fieldsToSynchronize, SyncFieldName.AssetSerialNumber, () => connection.MetaInformation.SerialNumber = serialNumber);
+
+        public void SetPONumber(Connection connection, SyncField[] fieldsToSynchronize, string poNumber) => Set(fieldsToSynchronize, SyncFieldName.AssetPONumber, () => connection.MetaInformation.PONumber = poNumber);
+
+        public void SetPurchaseDate(Connection connection, SyncField[] fieldsToSynchronize, DateTime? purchaseDate) => Set(fieldsToSynchronize, SyncFieldName.AssetPurchaseDate, () => connection.MetaInformation.PurchaseDate = purchaseDate);
+
+        public void SetWarranty(Connection connection, SyncField[] fieldsToSynchronize, DateTime? warranty) => Set(fieldsToSynchronize, SyncFieldName.AssetWarrantyEndExpiration, () => connection.MetaInformation.Warranty = warranty);
 
         /// <summary>
         /// An empty host replaces the entry's host only with overrideHostIfEmty.
