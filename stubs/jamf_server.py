@@ -11,15 +11,13 @@ Prints "ready" once it listens.
 """
 import base64
 import fnmatch
-import json
 import re
 import secrets
-import sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, unquote, urlparse
 
-with open(sys.argv[2]) as data_file:
-    data = json.load(data_file)
+from json_server import JsonHandler, load_data, serve
+
+data = load_data()
 tokens = set()
 
 
@@ -50,15 +48,7 @@ def rsql_filter(text):
                                   for path, operator, value in comparisons) for comparisons in alternatives)
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, status, body=None):
-        payload = json.dumps(body).encode()
-        self.send_response(status)
-        self.send_header("Content-Type", "application/json")
-        self.send_header("Content-Length", str(len(payload)))
-        self.end_headers()
-        self.wfile.write(payload)
-
+class Handler(JsonHandler):
     def do_POST(self):
         credentials = self.headers.get("Authorization", "").removeprefix("Basic ")
         users = {f'{user["username"]}:{user["password"]}' for user in data["users"]}
@@ -93,10 +83,5 @@ class Handler(BaseHTTPRequestHandler):
                 return self.reply(200, {root: {"id": selection["id"], "name": selection["name"], "computers": computers}})
         self.reply(404, {"httpStatus": 404, "errors": []})
 
-    def log_message(self, *args):
-        pass
 
-
-server = ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler)
-print("ready", flush=True)
-server.serve_forever()
+serve(Handler)

@@ -9,11 +9,10 @@ FIRST or NEXT, cursor), fields (dotted paths) and filters (EQUAL conditions join
 Prints "ready" once it listens.
 """
 import json
-import sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
-with open(sys.argv[2]) as data_file:
-    data = json.load(data_file)
+from json_server import JsonHandler, load_data, serve
+
+data = load_data()
 
 
 def value(asset, path):
@@ -33,15 +32,7 @@ def select(asset, fields):
     return item
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, status, body):
-        payload = json.dumps(body).encode()
-        self.send_response(status)
-        self.send_header("Content-Type", "application/json")
-        self.send_header("Content-Length", str(len(payload)))
-        self.end_headers()
-        self.wfile.write(payload)
-
+class Handler(JsonHandler):
     def do_POST(self):
         request = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))))
         variables = request.get("variables", {})
@@ -67,10 +58,5 @@ class Handler(BaseHTTPRequestHandler):
             "total": len(assets), "items": items,
             "pagination": {"limit": limit, "current": str(start), "next": following, "page": pagination.get("page")}}}}})
 
-    def log_message(self, *args):
-        pass
 
-
-server = ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler)
-print("ready", flush=True)
-server.serve_forever()
+serve(Handler)
