@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Amazon.EC2;
 using Amazon.EC2.Model;
 using Daldevel.RemoteDesktopManager.Business.Entities;
@@ -26,10 +27,10 @@ public class Ec2Tests : IClassFixture<Ec2StandIn>
     };
 
     [Fact]
-    public void SyncMakesRdpAndPuttyEntriesThenUpdatesTheTagsOfTheOneMatchedByInstanceId()
+    public async Task SyncMakesRdpAndPuttyEntriesThenUpdatesTheTagsOfTheOneMatchedByInstanceId()
     {
         using var ec2 = new AmazonEC2Client("key", "secret", Amazon.RegionEndpoint.USEast1);
-        var instances = ec2.DescribeInstancesAsync(new DescribeInstancesRequest()).Result.Reservations.SelectMany(r => r.Instances)
+        var instances = (await ec2.DescribeInstancesAsync(new DescribeInstancesRequest())).Reservations.SelectMany(r => r.Instances)
             .ToDictionary(i => i.Tags.First(t => t.Key == "Name").Value);
         var entry = Entry("US East (N. Virginia)");
         var vault = new List<Connection>();
@@ -43,7 +44,7 @@ public class Ec2Tests : IClassFixture<Ec2StandIn>
         Assert.Equal((ConnectionType.PuTTY, 22, "ec2-user", instances["build-01"].InstanceId, "\"build-01\" \"ci\" \"dev\""), (build.ConnectionType, build.HostPort, build.PuttyLoginName, build.SyncID, build.MetaInformation.Keywords));
         Assert.Equal(ConnectionType.Group, vault.Single(c => c.Name == "AWS").ConnectionType);
 
-        ec2.CreateTagsAsync(new CreateTagsRequest { Resources = new List<string> { instances["build-01"].InstanceId }, Tags = new List<Tag> { new("env", "staging") } }).Wait();
+        await ec2.CreateTagsAsync(new CreateTagsRequest { Resources = new List<string> { instances["build-01"].InstanceId }, Tags = new List<Tag> { new("env", "staging") } });
         var changed = synchronizer.Synchronize(entry, vault);
 
         Assert.Equal(3, vault.Count);
