@@ -16,6 +16,8 @@ class JsonHandler(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header("Content-Type", "application/json")
         self.send_header("Content-Length", str(len(payload)))
+        # Each connection is closed after its reply: said so, a client does not send its next request on it.
+        self.send_header("Connection", "close")
         self.end_headers()
         self.wfile.write(payload)
 
