@@ -66,6 +66,19 @@ public class RdpTests
         Assert.Equal("CORP", reply[new NSString("domain")].ToString());
     }
 
+    [Theory]
+    [InlineData(Authenticate)]
+    [InlineData("onGatewayAuthenticationWithUsername:withPassword:withDomain:")]
+    public void AnAcceptedLoginWithoutADomainRepliesWithAnEmptyOne(string selector)
+    {
+        var proxy = new RDMProxy();
+        proxy.AuthenticateCallback = proxy.GatewayAuthenticateCallback = (ref string username, ref string password, ref string domain) => true;
+
+        var reply = (NSDictionary)Messaging.SendMessage(proxy, selector, "alice", "pw", null);
+
+        Assert.Equal(("alice", "pw", ""), (reply[new NSString("username")].ToString(), reply[new NSString("password")].ToString(), reply[new NSString("domain")].ToString()));
+    }
+
     [Fact]
     public void AuthenticationIsDeclinedWithNullWithoutHandlerOrWhenTheHandlerRefuses()
     {

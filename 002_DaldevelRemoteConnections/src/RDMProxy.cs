@@ -42,9 +42,9 @@ public class RDMProxy : NSObject, IRDMProxy {
         // it returns true.
         if (!OnAuthentication(ref username, ref password, ref domain)) return null;
         // Keys are the shared static NSStrings, so every reply dictionary uses the same
-        // "username", "password" and "domain" names. A null value left by the handler reaches the
-        // NSString constructor unchecked.
-        return NSDictionary.FromObjectsAndKeys([new NSString(username), new NSString(password), new NSString(domain)], [usernameKey, passwordKey, domainKey]);
+        // "username", "password" and "domain" names. A null value, such as no domain, is sent as an
+        // empty string, since NSString takes no null.
+        return NSDictionary.FromObjectsAndKeys([new NSString(username ?? string.Empty), new NSString(password ?? string.Empty), new NSString(domain ?? string.Empty)], [usernameKey, passwordKey, domainKey]);
     }
     public bool OnAuthentication(ref string username, ref string password, ref string domain) {
         return AuthenticateCallback != null ? AuthenticateCallback(ref username, ref password, ref domain) : false;
@@ -75,7 +75,7 @@ public class RDMProxy : NSObject, IRDMProxy {
         // Same contract as the plain login: null declines, otherwise the handler's edited
         // credentials are returned under the same three keys.
         if (!OnGatewayAuthentication(ref username, ref password, ref domain)) return null;
-        return NSDictionary.FromObjectsAndKeys([new NSString(username), new NSString(password), new NSString(domain)], [usernameKey, passwordKey, domainKey]);
+        return NSDictionary.FromObjectsAndKeys([new NSString(username ?? string.Empty), new NSString(password ?? string.Empty), new NSString(domain ?? string.Empty)], [usernameKey, passwordKey, domainKey]);
     }
 
     public bool OnGatewayAuthentication(ref string username, ref string password, ref string domain) {
