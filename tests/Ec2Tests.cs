@@ -50,6 +50,22 @@ public class Ec2Tests : IClassFixture<Ec2StandIn>
         Assert.Equal(3, vault.Count);
         Assert.Same(build, Assert.Single(changed));
         Assert.Equal("\"build-01\" \"staging\" \"dev\"", build.MetaInformation.Keywords);
+
+        // As after the instance was re-addressed: the entry's host is brought back to the instance's.
+        web.Host = "old-host.example";
+        Assert.Same(web, Assert.Single(synchronizer.Synchronize(entry, vault)));
+        Assert.Equal(instances["web-01"].PublicDnsName, web.Host);
+    }
+
+    [Fact]
+    public void ARemoteDesktopTemplateKeepsItsPort()
+    {
+        var context = new RecordingContext(output) { Template = new Connection { ConnectionType = ConnectionType.RemoteDesktop, HostPort = 3389 } };
+
+        var created = new EC2Synchronizer(context).CreateConnections(Entry("US East (N. Virginia)")).Connections;
+
+        var web = created.Single(c => c.Name == "web-01");
+        Assert.Equal((ConnectionType.RemoteDesktop, 3389), (web.ConnectionType, web.HostPort));
     }
 
     [Theory]

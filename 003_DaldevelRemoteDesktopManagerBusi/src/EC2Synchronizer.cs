@@ -142,11 +142,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         {
             var needSave = base.UpdateFields(syncConnection, matchingConnection, createdConnection, fieldsToSynchronize);
 
-            // Host is not updated here, unlike in the other synchronizers; only name, user name,
-            // password and tags are pushed to the existing entry.
             if (NeedsUpdate(matchingConnection, SyncFieldName.Name, fieldsToSynchronize, createdConnection.Name))
             {
                 SetSessionName(matchingConnection, fieldsToSynchronize, createdConnection.Name);
+
+                needSave = true;
+            }
+
+            if (NeedsUpdate(matchingConnection, SyncFieldName.Host, fieldsToSynchronize, createdConnection.Host))
+            {
+                SetHost(syncConnection, matchingConnection, fieldsToSynchronize, createdConnection.Host, false);
 
                 needSave = true;
             }
@@ -254,9 +259,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
 
             if (connection != null)
             {
-                // With a template the type comes from the template, yet port 22 and the "ec2-user"
-                // default are applied whatever that type is.
-                connection.HostPort = 22;
+                // With a template the type comes from the template; a Remote Desktop one keeps its
+                // port, while the "ec2-user" default is applied whatever that type is.
+                if (connection.ConnectionType != ConnectionType.RemoteDesktop)
+                {
+                    connection.HostPort = 22;
+                }
 
                 SetUsername(connection, fieldsToSynchronize, GetOptionValue(awsInstance, syncConnection.Sync.ImportUsername, "ec2-user", syncConnection.Sync.CustomImportUsername));
             }
@@ -278,7 +286,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
                 }
 
                 // A null platform is treated as Linux and opened in PuTTY; a "windows" platform
-                // keeps the RemoteDesktop instance created above.
+                // keeps the RemoteDesktop instance created above, and the Linux value the SSHShell one.
                 if (awsInstance.Platform == null)
                 {
                     connection.ConnectionType = ConnectionType.PuTTY;
@@ -286,7 +294,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
 
                     SetPuttyLoginName(connection, fieldsToSynchronize, GetOptionValue(awsInstance, syncConnection.Sync.ImportUsername, "ec2-user", syncConnection.Sync.CustomImportUsername));
                 }
-                else if(String.Compare(awsInstance.Platform, "windows", StringComparison.OrdinalIgnoreCase) != 0)
+                else if(awsInstance.Platform != SupportedAwsPlateforms.Linux && String.Compare(awsInstance.Platform, "windows", StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     Context.LogSilentError("Received unknown platform from AWS EC2");
                     return null;
