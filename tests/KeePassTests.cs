@@ -63,9 +63,12 @@ public class KeePassTests : IDisposable
     {
         File.WriteAllText(file, "<notKeePass/>");
 
-        var created = new KeePassXmlSynchronizer(new ConsoleContext(output)).CreateConnections(Entry(file, isSilent)).Connections;
+        var context = new RecordingContext(output);
+
+        var created = new KeePassXmlSynchronizer(context).CreateConnections(Entry(file, isSilent)).Connections;
 
         Assert.Empty(created);
+        Assert.False(context.ProgressShown);
         Assert.Contains("log: ", output.ToString());
         Assert.Equal(reported, output.ToString().Contains("error: "));
     }

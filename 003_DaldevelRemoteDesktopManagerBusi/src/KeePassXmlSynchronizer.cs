@@ -68,6 +68,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
 
                 if (connectionsFromKeePoassXml == null)
                 {
+                    Context.HideProgress();
                     return Array.Empty<Connection>();
                 }
                 connections.AddRange(connectionsFromKeePoassXml);
@@ -109,6 +110,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
             }
             catch (Exception ex)
             {
+                Context.HideProgress();
                 Context.LogSilentError(ex);
 
                 if (!syncConnection.Sync.IsSilent)
