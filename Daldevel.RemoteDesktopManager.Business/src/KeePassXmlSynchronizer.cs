@@ -64,14 +64,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
                 var connections = new List<Connection>();
                 // The importer returns null when it cannot read the file, which is treated as
                 // nothing to sync.
-                var connectionsFromKeePoassXml = this.keePassXmlImporter.Import(fileName, syncConnection.Sync.KeePassEntryType, fieldsToSynchronize, false);
+                var connectionsFromKeePassXml = this.keePassXmlImporter.Import(fileName, syncConnection.Sync.KeePassEntryType, fieldsToSynchronize, false);
 
-                if (connectionsFromKeePoassXml == null)
+                if (connectionsFromKeePassXml == null)
                 {
                     Context.HideProgress();
                     return Array.Empty<Connection>();
                 }
-                connections.AddRange(connectionsFromKeePoassXml);
+                connections.AddRange(connectionsFromKeePassXml);
 
                 var fileConnections = new List<Connection>();
                 // Batch mode is always ended in the finally, even if renaming or grouping throws

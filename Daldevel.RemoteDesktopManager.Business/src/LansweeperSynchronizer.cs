@@ -156,7 +156,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
                 // The host is passed with the override flag off here, unlike creation, where it is
                 // on, so an update follows different rules for an empty host than a fresh import
                 // does.
-                SetHost(syncConnection, matchingConnection, fieldsToSynchronize, createdConnection.Host, overrideHostIfEmty: false);
+                SetHost(syncConnection, matchingConnection, fieldsToSynchronize, createdConnection.Host, overrideHostIfEmpty: false);
                 modified = true;
             }
 

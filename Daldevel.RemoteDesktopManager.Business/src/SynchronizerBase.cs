@@ -176,11 +176,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         public void SetWarranty(Connection connection, SyncField[] fieldsToSynchronize, DateTime? warranty) => Set(fieldsToSynchronize, SyncFieldName.AssetWarrantyEndExpiration, () => connection.MetaInformation.Warranty = warranty);
 
         /// <summary>
-        /// An empty host replaces the entry's host only with overrideHostIfEmty.
+        /// An empty host replaces the entry's host only with overrideHostIfEmpty.
         /// </summary>
-        public void SetHost(Connection syncConnection, Connection connection, SyncField[] fieldsToSynchronize, string host, bool overrideHostIfEmty)
+        public void SetHost(Connection syncConnection, Connection connection, SyncField[] fieldsToSynchronize, string host, bool overrideHostIfEmpty)
         {
-            if (overrideHostIfEmty || !string.IsNullOrEmpty(host))
+            if (overrideHostIfEmpty || !string.IsNullOrEmpty(host))
             {
                 Set(fieldsToSynchronize, SyncFieldName.Host, () => connection.Host = host);
             }
