@@ -190,7 +190,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         /// </summary>
         private static string GetOptionValue(AwsInstance awsInstance, AwsFieldImportSettings property, string defaultValue, string customValue)
         {
-            var result = (string)null;
+            string result = null;
 
             switch (property)
             {

@@ -38,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
         /// </summary>
         public override (Connection[] Connections, bool MatchingProperties) CreateConnections(Connection syncConnection)
         {
-            Context.ShowWaitProgress(string.Format(MsgResources.FetchingX, Daldevel.RemoteDesktopManager.Properties.UIResources.lblData.ToLower()), WaitProgressMode.Percentage);
+            Context.ShowWaitProgress(string.Format(MsgResources.FetchingX, UIResources.lblData.ToLower()), WaitProgressMode.Percentage);
 
             try
             {
@@ -135,7 +135,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Synchronizers
                     // than failing the whole sync.
                     try
                     {
-                        return (jamfClient.GetComputersAsync(syncConnection.Sync.JamfRsqlFilter).GetAwaiter().GetResult());
+                        return jamfClient.GetComputersAsync(syncConnection.Sync.JamfRsqlFilter).GetAwaiter().GetResult();
                     }
                     catch
                     {
